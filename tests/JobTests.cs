@@ -145,6 +145,8 @@ public class ServiceJobTests : IClassFixture<Services>
 public class InputErrorTests
 {
     const string Date = "TDATE: 05/03/2024 08:30:00\n";
+    // The rest of the argument after the input file; none of these cases reaches the service.
+    const string Connection = "~http://127.0.0.1:9/se~CALLER7~user1~secret";
 
     [Theory]
     [InlineData(null, 3)]
@@ -164,12 +166,12 @@ public class InputErrorTests
     [InlineData("EQNUM: E1\n" + Date + "FILEN: a.txt\nFILEC: 4G\n", 19)]
     public void RecordFileErrors(string record, int expected)
     {
-        Assert.Equal(expected, Medusa.Run($"{Medusa.WriteRecord(record)}~http://127.0.0.1:9/se~CALLER7~user1~secret"));
+        Assert.Equal(expected, Medusa.Run(Medusa.WriteRecord(record) + Connection));
     }
 
     [Fact]
     public void MissingInputFile_Exits19()
     {
-        Assert.Equal(19, Medusa.Run($"{Path.Combine(Path.GetTempPath(), "no-such-record.txt")}~http://127.0.0.1:9/se~CALLER7~user1~secret"));
+        Assert.Equal(19, Medusa.Run(Path.Combine(Path.GetTempPath(), "no-such-record.txt") + Connection));
     }
 }
