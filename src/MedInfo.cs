@@ -158,7 +158,7 @@ namespace Medusa
             // returning.
             if (this.requiredData != (RequiredFields.EquipmentNo | RequiredFields.TestDate | RequiredFields.UrlWebRoot | RequiredFields.CallerID | RequiredFields.Username | RequiredFields.Password))
             {
-                Environment.Exit(8);
+                Environment.Exit((int)Program.ErrorCodes.INCOMPLETE_STATUTORY_DATA);
             }
             se.garrotix.medusa.wsTestProtocol ObjWSMedusa = new se.garrotix.medusa.wsTestProtocol();
             CredentialCache credCache = new CredentialCache();
@@ -196,12 +196,12 @@ namespace Medusa
                 {
                     if (this.p_strReturnMessage.ToLower().IndexOf(this.ReturnedErrorMessages[idx]) != -1)
                     {
-                        return (10 + idx);
+                        return (int)Program.ErrorCodes.MEDUSA_ERROR_1 + idx;
                     }
                 }
                 return (int)Program.ErrorCodes.MEDUSA_UNKNOWN_ERROR;
             }
-            return 0;
+            return (int)Program.ErrorCodes.OK;
         }
 
         public int TestConnection()

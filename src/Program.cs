@@ -72,7 +72,7 @@ namespace Medusa
                                                 // fields and exit with code 4.
                                                 if (stringArray.Length != 6)
                                                 {
-                                                    Environment.Exit(4);
+                                                    Environment.Exit((int)ErrorCodes.INCORRECT_TEST_DATE_FORMAT);
                                                 }
                                                 try
                                                 {
@@ -89,7 +89,7 @@ namespace Medusa
                                                 }
                                                 catch (Exception)
                                                 {
-                                                    Environment.Exit(4);
+                                                    Environment.Exit((int)ErrorCodes.INCORRECT_TEST_DATE_FORMAT);
                                                 }
                                                 break;
 
@@ -118,7 +118,7 @@ namespace Medusa
                                                 // FILEN. Two names in a row exit with code 5.
                                                 if (FileName.Length > 0)
                                                 {
-                                                    Environment.Exit(5);
+                                                    Environment.Exit((int)ErrorCodes.DOUBLE_FILENAME);
                                                 }
                                                 FileName = keyValue;
                                                 break;
@@ -129,14 +129,14 @@ namespace Medusa
                                                     // FILEC without a pending FILEN exits with code 7.
                                                     if (FileName.Length == 0)
                                                     {
-                                                        Environment.Exit(7);
+                                                        Environment.Exit((int)ErrorCodes.MISSING_FILENAME);
                                                     }
                                                     // The content is hex, two characters per byte, so an
                                                     // odd length exits with code 6. For example "4A6F"
                                                     // becomes the bytes 0x4A, 0x6F.
                                                     if ((keyValue.Length <= 0) || ((keyValue.Length % 2) != 0))
                                                     {
-                                                        Environment.Exit(6);
+                                                        Environment.Exit((int)ErrorCodes.FILEDATA_LENGTH);
                                                     }
                                                     byte[] binArray = new byte[length = keyValue.Length / 2];
                                                     for (num3 = 0; num3 < length; num3++)
@@ -172,11 +172,11 @@ namespace Medusa
                     {
                         // Any exception not handled above, including I/O and web-service failures,
                         // maps to EXCEPTION_CAUGHT (19).
-                        Environment.Exit(0x13);
+                        Environment.Exit((int)ErrorCodes.EXCEPTION_CAUGHT);
                     }
                 }
             }
-            Environment.Exit(3);
+            Environment.Exit((int)ErrorCodes.INCORRECT_COMMAND_LINE);
         }
 
         /// <summary>
