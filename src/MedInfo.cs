@@ -185,7 +185,7 @@ namespace Medusa
             }
             // The boolean reply is not used. Success or failure is judged only by the returned
             // message text.
-            bool ReturnFromMed = ObjWSMedusa.AddTestProtocol(this.p_strEquipmentNo, this.p_datTestDate, this.p_strTestEquipmentNo,
+            ObjWSMedusa.AddTestProtocol(this.p_strEquipmentNo, this.p_datTestDate, this.p_strTestEquipmentNo,
                 this.p_strComment, this.p_strStatus, this.p_strTestPerformedBy, this.p_strWorkOrderNo, ref this.p_strReturnMessage,
                 this.p_strWSCallerID, this.p_strUserName, this.p_strPassword, this.p_DT_FILES);
             // Any non-empty reply counts as an error. The first matching substring decides the
@@ -224,7 +224,7 @@ namespace Medusa
             }
             // A probe call with empty record fields. Only a "wrong username" reply counts as a
             // failed login; any other reply, or none, reports success (21).
-            bool ReturnFromMed = ObjWSMedusa.AddTestProtocol("", DateTime.Now, "", "", "", "", "", ref this.p_strReturnMessage, "",
+            ObjWSMedusa.AddTestProtocol("", DateTime.Now, "", "", "", "", "", ref this.p_strReturnMessage, "",
                 this.p_strUserName, this.p_strPassword, this.p_DT_FILES);
             if (this.p_strReturnMessage.ToLower().IndexOf(this.ReturnedErrorMessages[0]) != -1)
             {

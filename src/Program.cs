@@ -24,8 +24,7 @@ namespace Medusa
             // code 3.
             if (args.Length == 1)
             {
-                string CommandLine = args[0];
-                string[] MedData = CommandLine.Split(new char[] { '~' });
+                string[] MedData = args[0].Split(new char[] { '~' });
                 // Fewer than five '~' fields falls through to exit code 3. A sixth field is the
                 // proxy, and any fields after it are ignored.
                 if (MedData.Length > 4)
@@ -159,13 +158,11 @@ namespace Medusa
                             // Upload reads no fields after this point, so the values set last in
                             // the file are the ones sent. Upload may exit the process itself with
                             // code 8.
-                            int exitCode = medinfo.Upload();
-                            Environment.Exit(exitCode);
+                            Environment.Exit(medinfo.Upload());
                         }
                         else
                         {
-                            int exitCode = medinfo.TestConnection();
-                            Environment.Exit(exitCode);
+                            Environment.Exit(medinfo.TestConnection());
                         }
                     }
                     catch (Exception)
