@@ -17,7 +17,7 @@ namespace Medusa
             string UserName = "";
             string Password = "";
             string ProxyDetails = "";
-            string s = "";
+            string line = "";
             string FileName = "";
             // Everything arrives as one argument joined by '~': input file, URL, caller ID, user
             // name, password and an optional proxy string. Any other argument count ends with exit
@@ -43,21 +43,20 @@ namespace Medusa
                         // and only checks the login via TestConnection.
                         if (InputFileName.Length > 0)
                         {
-                            StreamReader f = new StreamReader(InputFileName);
-                            while ((s = f.ReadLine()) != null)
+                            StreamReader reader = new StreamReader(InputFileName);
+                            while ((line = reader.ReadLine()) != null)
                             {
-                                s = s.Trim();
+                                line = line.Trim();
                                 // A usable line needs a six-character key such as "EQNUM:" plus at
                                 // least one more character. Lines with unknown keys or blank
                                 // values are skipped silently.
-                                if (s.Length > 6)
+                                if (line.Length > 6)
                                 {
-                                    string key = s.Substring(0, 6);
-                                    string keyValue = s.Substring(6).Trim();
+                                    string key = line.Substring(0, 6);
+                                    string keyValue = line.Substring(6).Trim();
                                     if (keyValue.Length != 0)
                                     {
-                                        int length;
-                                        string[] stringArray;
+                                        string[] dateFields;
                                         switch (key)
                                         {
                                             case "EQNUM:":
@@ -65,26 +64,26 @@ namespace Medusa
                                                 break;
 
                                             case "TDATE:":
-                                                stringArray = keyValue.Split(delimiters);
+                                                dateFields = keyValue.Split(delimiters);
                                                 // Exactly six date fields are required. Extra
                                                 // separators, such as a double space, give more
                                                 // fields and exit with code 4.
-                                                if (stringArray.Length != 6)
+                                                if (dateFields.Length != 6)
                                                 {
                                                     Environment.Exit((int)ErrorCodes.INCORRECT_TEST_DATE_FORMAT);
                                                 }
                                                 try
                                                 {
-                                                    int[] numArray = new int[6];
-                                                    for (length = 0; length < 6; length++)
+                                                    int[] dateParts = new int[6];
+                                                    for (int field = 0; field < 6; field++)
                                                     {
-                                                        numArray[length] = Convert.ToInt32(stringArray[length]);
+                                                        dateParts[field] = Convert.ToInt32(dateFields[field]);
                                                     }
                                                     // Fields arrive day-first, so index 2 is the year
                                                     // and 0 the day. For example "05/03/2024 08:30:00"
                                                     // becomes 2024-03-05 08:30:00 UTC. Out-of-range
                                                     // parts throw and exit with 4.
-                                                    medinfo.TestDate = new DateTime(numArray[2], numArray[1], numArray[0], numArray[3], numArray[4], numArray[5], DateTimeKind.Utc);
+                                                    medinfo.TestDate = new DateTime(dateParts[2], dateParts[1], dateParts[0], dateParts[3], dateParts[4], dateParts[5], DateTimeKind.Utc);
                                                 }
                                                 catch (Exception)
                                                 {
@@ -124,7 +123,7 @@ namespace Medusa
 
                                             case "FILEC:":
                                                 {
-                                                    int num3;
+                                                    int byteIndex;
                                                     // FILEC without a pending FILEN exits with code 7.
                                                     if (FileName.Length == 0)
                                                     {
@@ -137,12 +136,12 @@ namespace Medusa
                                                     {
                                                         Environment.Exit((int)ErrorCodes.FILEDATA_LENGTH);
                                                     }
-                                                    byte[] binArray = new byte[length = keyValue.Length / 2];
-                                                    for (num3 = 0; num3 < length; num3++)
+                                                    byte[] binArray = new byte[keyValue.Length / 2];
+                                                    for (byteIndex = 0; byteIndex < binArray.Length; byteIndex++)
                                                     {
                                                         // A non-hex pair throws, and the outer catch turns
                                                         // that into exit code 19.
-                                                        binArray[num3] = Convert.ToByte(keyValue.Substring(num3 * 2, 2), 0x10);
+                                                        binArray[byteIndex] = Convert.ToByte(keyValue.Substring(byteIndex * 2, 2), 16);
                                                     }
                                                     medinfo.AddFile(FileName, binArray);
                                                     // Clearing the name lets the next FILEN/FILEC pair
@@ -154,7 +153,7 @@ namespace Medusa
                                     }
                                 }
                             }
-                            f.Close();
+                            reader.Close();
                             // Upload reads no fields after this point, so the values set last in
                             // the file are the ones sent. Upload may exit the process itself with
                             // code 8.
